@@ -55,7 +55,7 @@ namespace CyleRa.Helper
         // 私有构造函数防止外部实例化
         private SendDateMQTT()
         {
-            Connect(MQTTServerAddress, MQTTServerPort, "admin", "YOUR_MQTT_PASSWORD", "ClientId");
+            Connect(MQTTServerAddress, MQTTServerPort, "admin", "YOUR_MQTT_PASSWORD", ClientId);
         }
       
         public static void LogMessage(string Message, string FileName)
@@ -79,7 +79,7 @@ namespace CyleRa.Helper
             {
                 if(!mqttClient.IsConnected)
                 {
-                    Connect(MQTTServerAddress, MQTTServerPort, "admin", "YOUR_MQTT_PASSWORD", "ClientId");
+                    Connect(MQTTServerAddress, MQTTServerPort, "admin", "YOUR_MQTT_PASSWORD", ClientId);
                 }
                 SubscribeMessage(Topic);
                 if (Station == 0)
@@ -108,7 +108,7 @@ namespace CyleRa.Helper
             {
                 if (!mqttClient.IsConnected)
                 {
-                    Connect(MQTTServerAddress, MQTTServerPort, "admin", "YOUR_MQTT_PASSWORD", "ClientId");
+                    Connect(MQTTServerAddress, MQTTServerPort, "admin", "YOUR_MQTT_PASSWORD", ClientId);
                 }
                 SubscribeMessage(Topic1);
 
@@ -137,6 +137,7 @@ namespace CyleRa.Helper
                     Port = port,
                     Credentials = new MqttCredential(name, pwd),
                 });
+                mqttClient.OnMqttMessageReceived += MqttClient_OnMqttMessageReceived;
                 
                 OperateResult connect = mqttClient.ConnectServer();
                 if (connect.IsSuccess)
