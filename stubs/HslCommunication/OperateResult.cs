@@ -10,7 +10,7 @@ namespace HslCommunication
 
         public string Message { get; set; }
 
-        public static OperateResult From(System.Action action)
+        internal static OperateResult From(System.Action action)
         {
             try
             {
