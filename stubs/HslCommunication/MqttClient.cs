@@ -48,7 +48,7 @@ namespace HslCommunication.MQTT
 
         public bool Retain { get; set; }
 
-        public override string ToString() => Topic + ": " + Encoding.UTF8.GetString(Payload ?? Array.Empty<byte>());
+        public override string ToString() => Topic + ": " + Encoding.UTF8.GetString(Payload);
     }
 
     public class MqttClient
@@ -80,14 +80,11 @@ namespace HslCommunication.MQTT
 
         public OperateResult ConnectServer() => OperateResult.From(() =>
         {
-            var builder = new MqttClientOptionsBuilder()
+            client.ConnectAsync(new MqttClientOptionsBuilder()
                 .WithTcpServer(options.IpAddress, options.Port)
-                .WithClientId(options.ClientId);
-            if (options.Credentials != null)
-            {
-                builder.WithCredentials(options.Credentials.UserName, options.Credentials.Password);
-            }
-            client.ConnectAsync(builder.Build()).GetAwaiter().GetResult();
+                .WithClientId(options.ClientId)
+                .WithCredentials(options.Credentials.UserName, options.Credentials.Password)
+                .Build()).GetAwaiter().GetResult();
         });
 
         public OperateResult ConnectClose() => OperateResult.From(() =>
