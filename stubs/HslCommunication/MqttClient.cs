@@ -65,7 +65,6 @@ namespace HslCommunication.MQTT
                 {
                     Topic = e.ApplicationMessage.Topic,
                     Payload = e.ApplicationMessage.Payload.ToArray(),
-                    Retain = e.ApplicationMessage.Retain,
                 });
                 return Task.CompletedTask;
             };
