@@ -243,12 +243,11 @@ namespace CyleRa.Helper
                 };
 
                 // 2. 转换为 JSON 字符串
-                string output = JsonConvert.SerializeObject(enterandExit, new JsonSerializerSettings
+                jsonString = JsonConvert.SerializeObject(enterandExit, new JsonSerializerSettings
                 {
                     NullValueHandling = NullValueHandling.Ignore, // 忽略空值
                     Formatting = Formatting.None
                 });
-                jsonString = output;
             }
             catch (Exception ex)
             {
@@ -307,12 +306,11 @@ namespace CyleRa.Helper
                         }
                     };
                 // 2. 转换为 JSON 字符串
-                string output = JsonConvert.SerializeObject(collectionUpload, new JsonSerializerSettings
+                jsonString = JsonConvert.SerializeObject(collectionUpload, new JsonSerializerSettings
                 {
                     NullValueHandling = NullValueHandling.Ignore, // 忽略空值
                     Formatting = Formatting.None
                 });
-                jsonString = output;
             }
             catch (Exception ex)
             {
