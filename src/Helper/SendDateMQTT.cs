@@ -60,11 +60,11 @@ namespace CyleRa.Helper
       
         public static void LogMessage(string Message, string FileName)
         {
-            string pathtwo = FileName + "//" + DateTime.Now.ToString("yyyy-MM-dd");
+            string directoryPath = FileName + "//" + DateTime.Now.ToString("yyyy-MM-dd");
             string filepath = FileName + "//" + DateTime.Now.ToString("yyyy-MM-dd") + "//Mylog.txt";
-            if (!System.IO.Directory.Exists(pathtwo))
+            if (!System.IO.Directory.Exists(directoryPath))
             {
-                System.IO.Directory.CreateDirectory(pathtwo);
+                System.IO.Directory.CreateDirectory(directoryPath);
             }
             string logMessage = $"{DateTime.Now}: {Message}";
             using (System.IO.StreamWriter writer = new System.IO.StreamWriter(filepath, true))
