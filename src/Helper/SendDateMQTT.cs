@@ -242,7 +242,7 @@ namespace CyleRa.Helper
                     action_time = Action_time
                 };
 
-                // 2. 转换为 JSON 字符串
+                // 转换为 JSON 字符串
                 jsonString = JsonConvert.SerializeObject(enterandExit, new JsonSerializerSettings
                 {
                     NullValueHandling = NullValueHandling.Ignore, // 忽略空值
@@ -305,7 +305,7 @@ namespace CyleRa.Helper
                             }
                         }
                     };
-                // 2. 转换为 JSON 字符串
+                // 转换为 JSON 字符串
                 jsonString = JsonConvert.SerializeObject(collectionUpload, new JsonSerializerSettings
                 {
                     NullValueHandling = NullValueHandling.Ignore, // 忽略空值
